@@ -29,7 +29,8 @@ namespace GeIdeaIntegrationCom
 
         public void doOperation(string amount)
         {
-            using (SerialPort port = new SerialPort(getComFromAppData()))
+            // A terminal that gives no answer line within a minute fails the sale with a TimeoutException.
+            using (SerialPort port = new SerialPort(getComFromAppData()) { ReadTimeout = 60000 })
             {
                 port.Open();
                 port.WriteLine(new JObject(new JProperty("Amount", amount)).ToString(Formatting.None));

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Threading.Tasks;
 using GeIdeaIntegrationCom;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -55,6 +56,12 @@ namespace GeIdeaIntegrationCom.Tests
                     JObject declined = pay("0");
                     Assert.Equal("failure", (string)declined["status"]);
                     Assert.Equal("Invalid amount", (string)declined["reason"]);
+
+                    // A terminal that takes the sale and never answers (stopped here) fails it after the read timeout.
+                    Process.Start("kill", "-STOP " + terminal.Id).WaitForExit();
+                    Task unanswered = Task.Run(() => pay("12.50"));
+                    Assert.Same(unanswered, Task.WhenAny(unanswered, Task.Delay(90000)).Result);
+                    Assert.IsType<TimeoutException>(unanswered.Exception.InnerException);
                 }
                 finally
                 {
