@@ -1,6 +1,5 @@
 using System;
 using GeIdeaIntegrationCom;
-using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Threading;
 using System.Windows;

@@ -5,8 +5,6 @@ using System.Windows.Input;
 using System.ComponentModel;
 using System.Windows.Threading;
 using System.IO;
-using System.Security.Cryptography;
-using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using GeIdeaIntegrationCom;
 
