@@ -115,9 +115,6 @@ namespace GeIdeaIntegration
             {
                 setResultAndClose(false, ex.Message);
             }
-            finally
-            {
-            }
         }
 
         private void setResultAndClose(bool sts, string message)
