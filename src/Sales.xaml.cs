@@ -125,10 +125,10 @@ namespace GeIdeaIntegration
                 new JProperty("message", new JObject(
                     new JProperty("error", "Closed by Cashier")))).ToString();
             GeIdeaIntegrationComClass.responseString = response;
-            this.Dispatcher.Invoke((Action)(() =>
+            this.Dispatcher.Invoke(() =>
             {
                 Window.GetWindow(this.Parent).Close();
-            }), DispatcherPriority.Send);
+            }, DispatcherPriority.Send);
         }
 
         
