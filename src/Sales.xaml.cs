@@ -119,12 +119,11 @@ namespace GeIdeaIntegration
 
         private void setResultAndClose(bool sts, string message)
         {
-            string response = new JObject(
+            GeIdeaIntegrationComClass.responseString = new JObject(
                 new JProperty("status", sts ? "success" : "failure"),
                 new JProperty("reason", message),
                 new JProperty("message", new JObject(
                     new JProperty("error", "Closed by Cashier")))).ToString();
-            GeIdeaIntegrationComClass.responseString = response;
             this.Dispatcher.Invoke(() =>
             {
                 Window.GetWindow(this.Parent).Close();
