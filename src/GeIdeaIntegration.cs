@@ -34,7 +34,7 @@ namespace GeIdeaIntegration
                 ResizeMode = ResizeMode.NoResize,
                 Height = 400,
                 Width = 400,
-                SizeToContent = System.Windows.SizeToContent.Manual,
+                SizeToContent = SizeToContent.Manual,
                 Content = sales
             };
             window.ShowDialog();
