@@ -37,7 +37,7 @@ namespace GeIdeaIntegrationCom.Tests
         }
 
         [Fact]
-        public void SaleThroughTheTerminalOnTheSavedPort()
+        public async Task SaleThroughTheTerminalOnTheSavedPort()
         {
             string port = Path.Combine(dataHome, "ttyGEIDEA");
             using (Process terminal = Process.Start(new ProcessStartInfo("python3", "terminal.py " + port) { RedirectStandardOutput = true }))
@@ -59,7 +59,7 @@ namespace GeIdeaIntegrationCom.Tests
                     // A terminal that takes the sale and never answers (stopped here) fails it after the read timeout.
                     Process.Start("kill", "-STOP " + terminal.Id).WaitForExit();
                     Task unanswered = Task.Run(() => pay("12.50"));
-                    Assert.Same(unanswered, Task.WhenAny(unanswered, Task.Delay(90000)).Result);
+                    Assert.Same(unanswered, await Task.WhenAny(unanswered, Task.Delay(90000)));
                     Assert.IsType<TimeoutException>(unanswered.Exception.InnerException);
                 }
                 finally
